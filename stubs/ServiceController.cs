@@ -32,7 +32,7 @@ namespace System.ServiceProcess {
 
 	public void Stop () {
 	  if (Status != ServiceControllerStatus.Running) {
-		throw new InvalidOperationException("Cannot stop service " + ServiceName + ": it is not running.");
+		throw new InvalidOperationException(ServiceName + " is not running.");
 	  }
 	  File.WriteAllText(StatusFile, ServiceControllerStatus.Stopped.ToString());
 	}
@@ -41,7 +41,7 @@ namespace System.ServiceProcess {
 	  DateTime deadline = DateTime.UtcNow + timeout;
 	  while (Status != desiredStatus) {
 		if (DateTime.UtcNow >= deadline) {
-		  throw new TimeoutException("Timed out waiting for service " + ServiceName + " to be " + desiredStatus + ".");
+		  throw new TimeoutException(ServiceName + " is not " + desiredStatus + ".");
 		}
 		Thread.Sleep(250);
 	  }
