@@ -30,11 +30,12 @@ namespace StopPSQLEngines {
 		  StopService(sc.ServiceName, FIVE_SECONDS);
 		  PSQLServicesCount++;
 		}
+		sc.Dispose();
 	  }
 	}
 
 	public static void StopService (string serviceName, int timeoutMilliseconds) {
-	  ServiceController svc = new ServiceController(serviceName);
+	  using ServiceController svc = new ServiceController(serviceName);
 	  try {
 		TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 

@@ -10,7 +10,7 @@ namespace System.ServiceProcess {
 	Running = 4
   }
 
-  public class ServiceController {
+  public class ServiceController : IDisposable {
 	static readonly string ServicesDir = Environment.GetEnvironmentVariable("SERVICES_DIR") ?? "";
 
 	public string ServiceName { get; }
@@ -46,5 +46,7 @@ namespace System.ServiceProcess {
 		Thread.Sleep(250);
 	  }
 	}
+
+	public void Dispose () { }
   }
 }
