@@ -21,9 +21,7 @@ namespace StopPSQLEngines {
 	}
 
 	public static void FindAndStopService (string serviceName) {
-	  ServiceController[] serviceController = ServiceController.GetServices();
-
-	  foreach (ServiceController sc in serviceController) {
+	  foreach (ServiceController sc in ServiceController.GetServices()) {
 		// Contains is a case-sensitive substring match, so one service whose name holds both
 		// search strings is stopped and counted twice.
 		if (sc.ServiceName.Contains(serviceName)) {
