@@ -48,9 +48,7 @@ namespace StopPSQLEngines {
 	}
 
 	public static void KillPSQLProcesses (string pProcessName) {
-	  Process[] proc = Process.GetProcesses();
-
-	  foreach (Process p in proc) {
+	  foreach (Process p in Process.GetProcesses()) {
 		if (p.ProcessName.Contains(pProcessName)) {
 		  try {
 			// Kill returns before the process has ended, so WaitForExit gives it up to five
